@@ -49,7 +49,7 @@ namespace WaterBreak
             // The inset rectangle keeps the antialiased edge inside the control. The radius is 12
             // px scaled by DPI and capped at a third of the height: at 144 DPI it is 18, but a 36
             // px tall button caps it at 12.
-            using (var p = Art.Round(new RectangleF(1, 1, this.Width - 3, this.Height - 3), Math.Min(12 * this.DeviceDpi / 96f, this.Height / 3)))
+            using (var p = Art.Round(new RectangleF(1, 1, this.Width - 3, this.Height - 3), Math.Min(12 * Native.Dpi(this), this.Height / 3)))
             using (var b = new SolidBrush(back))
                 g.FillPath(b, p);
             Color fore = !this.Enabled ? Color.FromArgb(136, 145, 148) : Primary ? Color.White : Art.Ink;
@@ -64,9 +64,9 @@ namespace WaterBreak
                 float cy = this.Height / 2f;
                 // The icon size follows the shorter side: a 40×30 button gives r = 6.6.
                 float r = Math.Min(this.Width, this.Height) * 0.22f;
-                // Stroke width is DeviceDpi/60 but never below 1.5, so it is 1.6 at 96 DPI and 3.2
+                // Stroke width is 1.6 per DPI scale but never below 1.5, so it is 1.6 at 96 DPI and 3.2
                 // at 192 DPI.
-                using (Pen pen = new System.Drawing.Pen(fore, Math.Max(1.5f, this.DeviceDpi / 60f)))
+                using (Pen pen = new System.Drawing.Pen(fore, Math.Max(1.5f, Native.Dpi(this) * 1.6f)))
                 {
                     pen.StartCap = pen.EndCap = LineCap.Round;
                     if (Glyph == "subtract")
