@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using WaterBreak;
@@ -106,21 +107,36 @@ public class JobTests {
     }
 
     /// <summary>
+    /// Runs the message loop, and with it the widget's one-second pulse, until done or three seconds.
+    /// </summary>
+    static void Pump(Func<bool> done) {
+        for (int i = 0; i < 60 && !done(); i++) { Application.DoEvents(); Thread.Sleep(50); }
+    }
+
+    /// <summary>
     /// Asks the widget to open as a second start does, and waits for its one-second pulse.
     /// </summary>
     static void Open(Widget widget) {
         Program.OpenEvent.Set();
-        for (int i = 0; i < 60 && !Find<Button>(widget, "I drank").Visible; i++) { Application.DoEvents(); Thread.Sleep(50); }
+        Pump(() => Find<Button>(widget, "I drank").Visible);
+    }
+
+    /// <summary>
+    /// A folder with saved data that is onboarded, all day on every day, and due at the time given.
+    /// </summary>
+    static string SavedFolder(DateTimeOffset due) {
+        string folder = TempFolder();
+        var data = new StoredData();
+        data.Preferences.Onboarded = true; data.Preferences.AllDay = true; data.Preferences.Days = 127;
+        data.State.Session = Schedule.Current(data.Preferences, DateTimeOffset.UtcNow, TimeZoneInfo.Local); data.State.Due = due;
+        new Store(folder).Save(data);
+        return folder;
     }
 
     [Fact]
     public void CardCountsADrinkSavesItAndUndoesIt() {
-        string folder = TempFolder();
-        var data = new StoredData();
-        data.Preferences.Onboarded = true; data.Preferences.AllDay = true; data.Preferences.Days = 127;
         DateTimeOffset now = DateTimeOffset.UtcNow, due = now.AddMinutes(5);
-        data.State.Session = Schedule.Current(data.Preferences, now, TimeZoneInfo.Local); data.State.Due = due;
-        new Store(folder).Save(data);
+        string folder = SavedFolder(due);
         var widget = new Widget(new Store(folder));
         try {
             widget.Show();
@@ -135,5 +151,54 @@ public class JobTests {
             Assert.Equal(0, saved.Counter.Count);
             Assert.Equal(due, saved.State.Due);
         } finally { widget.Quit(); widget.Dispose(); }
+    }
+
+    [Fact]
+    public void ReminderOpensTheCardOnceForADueTime() {
+        string folder = SavedFolder(DateTimeOffset.UtcNow.AddMinutes(-1));
+        var widget = new Widget(new Store(folder));
+        try {
+            widget.Show();
+            Button drink = Find<Button>(widget, "I drank");
+            Pump(() => drink.Visible);
+            Assert.True(drink.Visible);
+            Find<Button>(widget, "Minimize").PerformClick();
+            Pump(() => drink.Visible);
+            Assert.False(drink.Visible);
+        } finally { widget.Quit(); widget.Dispose(); }
+    }
+
+    [Fact]
+    public void TrayMenuPausesForAnHourAndResumes() {
+        string folder = SavedFolder(DateTimeOffset.UtcNow.AddMinutes(5));
+        var widget = new Widget(new Store(folder));
+        try {
+            widget.Show();
+            Open(widget);
+            var tray = (NotifyIcon)typeof(Widget).GetField("tray", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(widget);
+            ToolStripItem[] items = tray.ContextMenuStrip.Items.Cast<ToolStripItem>().ToArray();
+            items.First(item => item.Text == "Pause for one hour").PerformClick();
+            DateTimeOffset now = DateTimeOffset.UtcNow;
+            StoredData saved = new Store(folder).Load();
+            Assert.InRange(saved.State.PausedUntil.Value, now.AddMinutes(59), now.AddMinutes(61));
+            Assert.False(Find<Button>(widget, "I drank").Visible);
+            items.First(item => item.Text == "Resume reminders").PerformClick();
+            saved = new Store(folder).Load();
+            Assert.Null(saved.State.PausedUntil);
+            Assert.InRange(saved.State.Due.Value, now.AddMinutes(44), now.AddMinutes(46));
+        } finally { widget.Quit(); widget.Dispose(); }
+    }
+
+    [Fact]
+    public void QuitEventClosesTheWidgetAndSavesTheGlassPosition() {
+        string folder = SavedFolder(DateTimeOffset.UtcNow.AddMinutes(5));
+        var widget = new Widget(new Store(folder));
+        try {
+            widget.Show();
+            Program.QuitEvent.Set();
+            Pump(() => widget.IsDisposed);
+            Assert.True(widget.IsDisposed);
+            Assert.NotEqual(int.MinValue, new Store(folder).Load().Preferences.X);
+        } finally { widget.Dispose(); }
     }
 }
