@@ -211,13 +211,14 @@ static class Installer {
     using (Process request = Process.Start(new ProcessStartInfo(exe, "--quit") { UseShellExecute = false, CreateNoWindow = true })) request.WaitForExit(5000);
     foreach (Process process in Process.GetProcessesByName("WaterBreakKit")) {
       using (process) {
-        // A process whose module path can't be read raises Win32Exception and is skipped. A
+        // A process whose module path can't be read raises Win32Exception, and one that has
+        // already exited raises InvalidOperationException; both are skipped. A
         // matching process still alive after seven seconds throws IOException, and its message is
         // shown to the user.
         try {
           if (string.Equals(process.MainModule.FileName, exe, StringComparison.OrdinalIgnoreCase) && !process.WaitForExit(7000))
             throw new IOException("Please quit Water Break and try again.");
-        } catch (Win32Exception) { }
+        } catch (Win32Exception) { } catch (InvalidOperationException) { }
       }
     }
   }
