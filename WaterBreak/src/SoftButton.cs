@@ -12,7 +12,7 @@ using System.Windows.Forms;
 
 namespace WaterBreak
 {
-    internal sealed class SoftButton : System.Windows.Forms.Button
+    internal sealed class SoftButton : Button
     {
         public string Glyph;
         public bool Primary;
@@ -22,14 +22,14 @@ namespace WaterBreak
         {
             this.Text = text;
             Primary = primary;
-            this.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.FlatStyle = FlatStyle.Flat;
             this.FlatAppearance.BorderSize = 0;
-            this.Cursor = System.Windows.Forms.Cursors.Hand;
+            this.Cursor = Cursors.Hand;
             this.BackColor = Art.Paper;
             this.ForeColor = Art.Ink;
             // UserPaint hands all drawing to OnPaint, and double buffering stops the hover
             // repaints from flickering.
-            this.SetStyle(System.Windows.Forms.ControlStyles.UserPaint | System.Windows.Forms.ControlStyles.AllPaintingInWmPaint | System.Windows.Forms.ControlStyles.OptimizedDoubleBuffer, true);
+            this.SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
         }
         /// <summary>
         /// Invalidate is needed so the hover shade appears at once rather than on the next
@@ -66,7 +66,7 @@ namespace WaterBreak
                 float r = Math.Min(this.Width, this.Height) * 0.22f;
                 // Stroke width is 1.6 per DPI scale but never below 1.5, so it is 1.6 at 96 DPI and 3.2
                 // at 192 DPI.
-                using (Pen pen = new System.Drawing.Pen(fore, Math.Max(1.5f, Native.Dpi(this) * 1.6f)))
+                using (Pen pen = new Pen(fore, Math.Max(1.5f, Native.Dpi(this) * 1.6f)))
                 {
                     pen.StartCap = pen.EndCap = LineCap.Round;
                     if (Glyph == "subtract")
