@@ -52,7 +52,7 @@ namespace WaterBreak
             // The custom row is visible only while Custom, index 5, is selected, both at build
             // time and after every change.
             row.Visible = frequency.SelectedIndex == 5;
-            frequency.SelectedIndexChanged += (a, b) =>
+            frequency.SelectedIndexChanged += (sender, args) =>
                 row.Visible = frequency.SelectedIndex == 5;
             Help(page, "Pick a rhythm that fits your day. This is a personal reminder, not medical " +
                 "advice. Custom intervals range from 1 to 1,440 minutes. Today's counter tallies I " +
@@ -116,7 +116,7 @@ namespace WaterBreak
             // Start and end are greyed out in all-day mode but keep their values, which Save still
             // stores.
             times.Enabled = !allDay.Checked;
-            allDay.CheckedChanged += (a, b) => times.Enabled = !allDay.Checked;
+            allDay.CheckedChanged += (sender, args) => times.Enabled = !allDay.Checked;
             Help(page, "Outside these hours, Water Break stays quiet. Every new session starts with " +
                 "a fresh interval. An end time earlier than the start runs overnight into the " +
                 "following day; select the day that session begins. All-day mode still uses your " +
@@ -199,7 +199,7 @@ namespace WaterBreak
             page.Controls.Add(preview);
             // The preview follows the size list as it changes; Invalidate forces a repaint with
             // the new selection.
-            size.SelectedIndexChanged += (a, b) =>
+            size.SelectedIndexChanged += (sender, args) =>
             {
                 preview.Selection = size.Text;
                 preview.Invalidate();
@@ -248,7 +248,7 @@ namespace WaterBreak
             page.Controls.Add(pause);
             // Ticking pause clears resume and the other way round; this handler reads the resume
             // field when it fires, after that field is created below.
-            pauseCheck.CheckedChanged += (a, b) =>
+            pauseCheck.CheckedChanged += (sender, args) =>
             {
                 pause.Enabled = pauseCheck.Checked;
                 if (pauseCheck.Checked) resume.Checked = false;
@@ -260,7 +260,7 @@ namespace WaterBreak
                 Margin = new Padding(0, 10, 0, 8)
             };
             page.Controls.Add(resume);
-            resume.CheckedChanged += (a, b) =>
+            resume.CheckedChanged += (sender, args) =>
             {
                 if (resume.Checked) pauseCheck.Checked = false;
             };
