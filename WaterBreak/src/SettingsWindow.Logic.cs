@@ -67,10 +67,9 @@ namespace WaterBreak
                 }
                 if (!allDay.Checked)
                 {
-                    DateTime s = start.Value;
                     // Only the time of day is compared, so equal start and end are rejected while
                     // an earlier end is accepted.
-                    if (s.TimeOfDay == end.Value.TimeOfDay)
+                    if (start.Value.TimeOfDay == end.Value.TimeOfDay)
                     {
                         error.Text = "Choose different times, or use all-day mode.";
                         return false;
