@@ -81,7 +81,7 @@ namespace WaterBreak {
             animationTimer.Interval = 16; animationTimer.Tick += delegate { fill.Advance(animationClock.Elapsed.TotalSeconds); animationClock.Restart(); Invalidate(); if (!fill.Active) animationTimer.Stop(); };
             // SystemEvents are static, so these handlers keep the form referenced until
             // OnFormClosing removes them.
-            SystemEvents.PowerModeChanged += new PowerModeChangedEventHandler(PowerChanged); SystemEvents.TimeChanged += TimeChanged; SystemEvents.DisplaySettingsChanged += DisplayChanged; SystemEvents.UserPreferenceChanged += new UserPreferenceChangedEventHandler(PreferenceChanged);
+            SystemEvents.PowerModeChanged += PowerChanged; SystemEvents.TimeChanged += TimeChanged; SystemEvents.DisplaySettingsChanged += DisplayChanged; SystemEvents.UserPreferenceChanged += PreferenceChanged;
             // Before onboarding, Settings opens first and Pulse returns early, so no reminder
             // fires until the first save.
             Shown += delegate { if (!p.Onboarded) OpenSettings(); Pulse(); };
@@ -324,7 +324,7 @@ namespace WaterBreak {
             // is set, so its handler applies nothing; the final Tick and PersistPosition save the
             // latest state.
             quitting = true; timer.Stop(); animationTimer.Stop(); Hide(); if (settings != null && !settings.IsDisposed) settings.Close(); engine.Tick(Now); PersistPosition(); tray.Visible = false;
-            SystemEvents.PowerModeChanged -= new PowerModeChangedEventHandler(PowerChanged); SystemEvents.TimeChanged -= TimeChanged; SystemEvents.DisplaySettingsChanged -= DisplayChanged; SystemEvents.UserPreferenceChanged -= new UserPreferenceChangedEventHandler(PreferenceChanged);
+            SystemEvents.PowerModeChanged -= PowerChanged; SystemEvents.TimeChanged -= TimeChanged; SystemEvents.DisplaySettingsChanged -= DisplayChanged; SystemEvents.UserPreferenceChanged -= PreferenceChanged;
             base.OnFormClosing(e);
         }
         /// <summary>
